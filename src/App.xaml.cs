@@ -27,7 +27,7 @@ namespace HipChatNativeClient
 			int bytesRead = str.Read(buffer, 0, BUFFER_SIZE);
 
 			// Chrome message data will begin at offset 4
-			char[] content = System.Text.Encoding.UTF7.GetChars(buffer, 4, bytesRead - 4);
+			char[] content = System.Text.Encoding.UTF8.GetChars(buffer, 4, bytesRead - 4);
 
 			// Convert chars to a string
 			string message = new string(content);
