@@ -22,12 +22,13 @@ namespace HipChatNativeClient
             // Standard input stream
             Stream str = Console.OpenStandardInput();
 
-			// Begin reading the content
-			byte[] buffer = new byte[BUFFER_SIZE];
-			int bytesRead = str.Read(buffer, 0, BUFFER_SIZE);
+			// Begin reading the content: 4 bytes of length, then the message
+			BinaryReader reader = new BinaryReader(str);
+			byte[] length = reader.ReadBytes(4);
+			byte[] buffer = reader.ReadBytes(length.Length == 4 ? BitConverter.ToInt32(length, 0) : 0);
 
-			// Chrome message data will begin at offset 4
-			char[] content = System.Text.Encoding.UTF8.GetChars(buffer, 4, bytesRead - 4);
+			// Chrome message data, read whole
+			char[] content = System.Text.Encoding.UTF8.GetChars(buffer);
 
 			// Convert chars to a string
 			string message = new string(content);
@@ -42,6 +43,7 @@ namespace HipChatNativeClient
 			messageBuffer.Append(" ");
 			messageBuffer.Append(message);
 
+			Directory.CreateDirectory("c:\\temp");
 			using (StreamWriter outputFile = new StreamWriter("c:\\temp\\out.txt", true))
 			{
 				outputFile.WriteLine(messageBuffer.ToString());
