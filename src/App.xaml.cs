@@ -12,7 +12,6 @@ namespace HipChatNativeClient
     public partial class Startup : Application
     {
 
-        const int BUFFER_SIZE = 2000;
         const string OPENFILE_COMMAND = "openfile";
         const string OPENDIR_COMMAND = "opendir";
 
