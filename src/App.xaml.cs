@@ -60,8 +60,8 @@ namespace HipChatNativeClient
             }
             else if (parameters[2].Contains(OPENDIR_COMMAND))
             {
-                string url = parameters[1].Substring(6);
-                OpenDir(url.Trim('"').Replace("\\\\", "\\"));
+                string dirName = parameters[1].Substring(6);
+                OpenDir(dirName.Trim('"').Replace("\\\\", "\\"));
             }
             else
 			{
